@@ -1,0 +1,133 @@
+using CSharp;
+using Newtonsoft.Json.Linq;
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+
+// TClass 的伺服器是 static，測試不可並行
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public class TClassTests
+    {
+        // 只用一個 TClass：它的解構子會關掉共用的伺服器
+        static readonly TClass m_TClass = new TClass();
+
+        static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        static TcpClient Connect(int port)
+        {
+            TcpClient client = new TcpClient("127.0.0.1", port);
+            client.ReceiveTimeout = 5000;
+            return client;
+        }
+
+        // 讀到 until 為止 (TCP 沒有分包，訊息可能黏在一起)
+        static string Read(TcpClient client, string until)
+        {
+            string text = "";
+            byte[] buf = new byte[4096];
+            while (!text.Contains(until))
+            {
+                int n = client.GetStream().Read(buf, 0, buf.Length);
+                if (n == 0)
+                    break;
+                text += Encoding.UTF8.GetString(buf, 0, n);
+            }
+            return text;
+        }
+
+        [Fact]
+        public void StartServer_ClientGetsConnectedThenStop_PortInUseFails()
+        {
+            int port = FreePort();
+            string errorInfo = "";
+            Assert.Equal(0, m_TClass.StartServer(port, ref errorInfo));
+            using (TcpClient client = Connect(port))
+            {
+                Assert.Equal("Connected", Read(client, "Connected"));
+
+                string otherError = "";
+                Assert.NotEqual(0, m_TClass.Voice_StartServer(port, ref otherError));
+                Assert.NotEqual("", otherError);
+                m_TClass.Voice_StopServer();
+
+                m_TClass.StopServer();
+                Assert.Equal("Stop", Read(client, "Stop"));
+            }
+        }
+
+        [Fact]
+        public void SendList_PushesNonJudgesWithNumericClid()
+        {
+            int port = FreePort();
+            string errorInfo = "";
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "{\"courtkind\":\"民事\",\"litigant\":["
+                + "{\"idnm\":\"審判長法官\",\"clnm\":\"王法官\",\"clid\":\"0\"},"
+                + "{\"idnm\":\"原告\",\"clnm\":\"陳大文\",\"clid\":\"2\"},"
+                + "{\"idnm\":\"被告\",\"clnm\":\"林小明\",\"clid\":\"8\"}]}");
+            Assert.Equal(0, m_TClass.StartServer(port, ref errorInfo));
+            try
+            {
+                using (TcpClient client = Connect(port))
+                {
+                    Read(client, "Connected");
+                    Assert.True(m_TClass.SendList(file));
+                    JObject data = JObject.Parse(Read(client, "]}"));
+
+                    Assert.Equal("民事", (string)data["courtkind"]);
+                    JArray names = (JArray)data["Names"];
+                    Assert.Equal(2, names.Count);
+                    Assert.Equal("原告", (string)names[0]["IdName"]);
+                    Assert.Equal("陳大文", (string)names[0]["Name"]);
+                    Assert.Equal(JTokenType.Integer, names[0]["clid"].Type);
+                    Assert.Equal(2, (int)names[0]["clid"]);
+                    Assert.Equal("被告", (string)names[1]["IdName"]);
+                    Assert.Equal(8, (int)names[1]["clid"]);
+                }
+                Assert.False(m_TClass.SendList(file + ".none"));
+            }
+            finally
+            {
+                m_TClass.StopServer();
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void Voice_SendText_PushesCmdAndMsg_EmptyCmdFails()
+        {
+            int port = FreePort();
+            string errorInfo = "";
+            Assert.Equal(0, m_TClass.Voice_StartServer(port, ref errorInfo));
+            try
+            {
+                using (TcpClient client = Connect(port))
+                {
+                    Read(client, "Connected");
+                    Assert.True(m_TClass.Voice_SendText("open", "開庭"));
+                    JObject json = JObject.Parse(Read(client, "}"));
+                    Assert.Equal("open", (string)json["cmd"]);
+                    Assert.Equal("開庭", (string)json["msg"]);
+                }
+                Assert.False(m_TClass.Voice_SendText("", "開庭"));
+            }
+            finally
+            {
+                m_TClass.Voice_StopServer();
+            }
+        }
+    }
+}
