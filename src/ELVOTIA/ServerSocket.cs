@@ -133,7 +133,7 @@ namespace ELVOTIA
         void WaitClientConnection()
         {
             int _userCount = 1;
-            while (true)
+            while (m_Socket != null)
             {
                 try
                 {
