@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 // TClass 的伺服器是 static，測試不可並行
@@ -46,6 +47,24 @@ namespace Tests
                 text += Encoding.UTF8.GetString(buf, 0, n);
             }
             return text;
+        }
+
+        static void Send(TcpClient client, string text)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            client.GetStream().Write(bytes, 0, bytes.Length);
+        }
+
+        // 伺服器在自己的執行緒收訊息：輪詢到 done 成立或逾時
+        static string Poll(Func<string> read, Func<string, bool> done)
+        {
+            string value = read();
+            for (int i = 0; i < 100 && !done(value); i++)
+            {
+                Thread.Sleep(50);
+                value = read();
+            }
+            return value;
         }
 
         [Fact]
@@ -127,6 +146,66 @@ namespace Tests
             finally
             {
                 m_TClass.Voice_StopServer();
+            }
+        }
+
+        [Fact]
+        public void GetOneMsg_ReturnsListeningThenEachTextWhole_ThenEmpty()
+        {
+            int port = FreePort();
+            string errorInfo = "";
+            while (m_TClass.GetOneMsg != "") { }
+            Assert.Equal(0, m_TClass.Voice_StartServer(port, ref errorInfo));
+            try
+            {
+                using (TcpClient client = Connect(port))
+                {
+                    Read(client, "Connected");
+                    Send(client, "開庭");
+                    Thread.Sleep(200);
+                    Send(client, "休庭");
+
+                    Assert.Equal("Listening", Poll(() => m_TClass.GetOneMsg, m => m != ""));
+                    Assert.Equal("開庭", Poll(() => m_TClass.GetOneMsg, m => m != ""));
+                    Assert.Equal("休庭", Poll(() => m_TClass.GetOneMsg, m => m != ""));
+                    Assert.Equal("", m_TClass.GetOneMsg);
+                }
+            }
+            finally
+            {
+                m_TClass.Voice_StopServer();
+            }
+        }
+
+        [Fact]
+        public void CurrentName_FollowsTableNoAndClidRules()
+        {
+            int port = FreePort();
+            string errorInfo = "";
+            Assert.Equal(0, m_TClass.StartServer(port, ref errorInfo));
+            try
+            {
+                using (TcpClient client = Connect(port))
+                {
+                    Read(client, "Connected");
+                    string[,] cases =
+                    {
+                        { "{\"TableNo\":0,\"clid\":0,\"IdName\":\"證人\",\"Name\":\"張三\"}", "1 \"證人 張三\"" },
+                        { "{\"TableNo\":1,\"clid\":2,\"IdName\":\"原告\",\"Name\":\"陳大文\"}", "2 \"原告 陳大文\"" },
+                        { "{\"TableNo\":1,\"clid\":1,\"IdName\":\"原告法定代理人\",\"Name\":\"陳美華\"}", "3 \"原告法定代理人 陳美華\"" },
+                        { "{\"TableNo\":2,\"clid\":16,\"IdName\":\"檢察官\",\"Name\":\"李四\"}", "4 \"檢察官\"" },
+                        { "{\"TableNo\":2,\"clid\":8,\"IdName\":\"被告\",\"Name\":\"林小明\"}", "5 \"被告\"" },
+                    };
+                    for (int i = 0; i < cases.GetLength(0); i++)
+                    {
+                        Send(client, cases[i, 0]);
+                        Assert.Equal(cases[i, 1], Poll(() => m_TClass.CurrentName, n => n == cases[i, 1]));
+                    }
+                }
+            }
+            finally
+            {
+                m_TClass.StopServer();
             }
         }
     }

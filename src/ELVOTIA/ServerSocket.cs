@@ -267,9 +267,9 @@ namespace ELVOTIA
                 {
                     byte[] RecBuffer = new byte[1024];
                     int RecMsgLen = clientSocket.Receive(RecBuffer);
-                    string msg = System.Text.Encoding.UTF8.GetString(RecBuffer);
+                    string msg = System.Text.Encoding.UTF8.GetString(RecBuffer, 0, RecMsgLen);
 
-                    if (msg[0] == 0)
+                    if (RecMsgLen == 0 || msg[0] == 0)
                     {
                         Console.WriteLine("收到空字串，代號為 {0} 的客戶端可能已經離去！結束 RecviveMessage", userCount);
 
