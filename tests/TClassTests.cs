@@ -18,19 +18,21 @@ namespace Tests
         // 只用一個 TClass：它的解構子會關掉共用的伺服器
         static readonly TClass m_TClass = new TClass();
 
-        static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
+        delegate long StartFn(int port, ref string errorInfo);
 
-        static TcpClient Connect(int port)
+        // 在空的 loopback 埠開伺服器，連上一個已收到 "Connected" 的客戶端
+        static TcpClient StartAndConnect(StartFn start)
         {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            string errorInfo = "";
+            Assert.Equal(0, start(port, ref errorInfo));
             TcpClient client = new TcpClient("127.0.0.1", port);
             client.ReceiveTimeout = 5000;
+            Assert.Equal("Connected", Read(client, "Connected"));
             return client;
         }
 
@@ -70,16 +72,12 @@ namespace Tests
         [Fact]
         public void StartServer_ClientGetsConnectedThenStop_PortInUseFails()
         {
-            int port = FreePort();
-            string errorInfo = "";
-            Assert.Equal(0, m_TClass.StartServer(port, ref errorInfo));
-            using (TcpClient client = Connect(port))
+            using (TcpClient client = StartAndConnect(m_TClass.StartServer))
             {
-                Assert.Equal("Connected", Read(client, "Connected"));
-
-                string otherError = "";
-                Assert.NotEqual(0, m_TClass.Voice_StartServer(port, ref otherError));
-                Assert.NotEqual("", otherError);
+                int port = ((IPEndPoint)client.Client.RemoteEndPoint).Port;
+                string errorInfo = "";
+                Assert.NotEqual(0, m_TClass.Voice_StartServer(port, ref errorInfo));
+                Assert.NotEqual("", errorInfo);
                 m_TClass.Voice_StopServer();
 
                 m_TClass.StopServer();
@@ -90,19 +88,15 @@ namespace Tests
         [Fact]
         public void SendList_PushesNonJudgesWithNumericClid()
         {
-            int port = FreePort();
-            string errorInfo = "";
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "{\"courtkind\":\"民事\",\"litigant\":["
                 + "{\"idnm\":\"審判長法官\",\"clnm\":\"王法官\",\"clid\":\"0\"},"
                 + "{\"idnm\":\"原告\",\"clnm\":\"陳大文\",\"clid\":\"2\"},"
                 + "{\"idnm\":\"被告\",\"clnm\":\"林小明\",\"clid\":\"8\"}]}");
-            Assert.Equal(0, m_TClass.StartServer(port, ref errorInfo));
             try
             {
-                using (TcpClient client = Connect(port))
+                using (TcpClient client = StartAndConnect(m_TClass.StartServer))
                 {
-                    Read(client, "Connected");
                     Assert.True(m_TClass.SendList(file));
                     JObject data = JObject.Parse(Read(client, "]}"));
 
@@ -128,14 +122,10 @@ namespace Tests
         [Fact]
         public void Voice_SendText_PushesCmdAndMsg_EmptyCmdFails()
         {
-            int port = FreePort();
-            string errorInfo = "";
-            Assert.Equal(0, m_TClass.Voice_StartServer(port, ref errorInfo));
             try
             {
-                using (TcpClient client = Connect(port))
+                using (TcpClient client = StartAndConnect(m_TClass.Voice_StartServer))
                 {
-                    Read(client, "Connected");
                     Assert.True(m_TClass.Voice_SendText("open", "開庭"));
                     JObject json = JObject.Parse(Read(client, "}"));
                     Assert.Equal("open", (string)json["cmd"]);
@@ -152,15 +142,11 @@ namespace Tests
         [Fact]
         public void GetOneMsg_ReturnsListeningThenEachTextWhole_ThenEmpty()
         {
-            int port = FreePort();
-            string errorInfo = "";
             while (m_TClass.GetOneMsg != "") { }
-            Assert.Equal(0, m_TClass.Voice_StartServer(port, ref errorInfo));
             try
             {
-                using (TcpClient client = Connect(port))
+                using (TcpClient client = StartAndConnect(m_TClass.Voice_StartServer))
                 {
-                    Read(client, "Connected");
                     Send(client, "開庭");
                     Thread.Sleep(200);
                     Send(client, "休庭");
@@ -180,14 +166,10 @@ namespace Tests
         [Fact]
         public void CurrentName_FollowsTableNoAndClidRules()
         {
-            int port = FreePort();
-            string errorInfo = "";
-            Assert.Equal(0, m_TClass.StartServer(port, ref errorInfo));
             try
             {
-                using (TcpClient client = Connect(port))
+                using (TcpClient client = StartAndConnect(m_TClass.StartServer))
                 {
-                    Read(client, "Connected");
                     string[,] cases =
                     {
                         { "{\"TableNo\":0,\"clid\":0,\"IdName\":\"證人\",\"Name\":\"張三\"}", "1 \"證人 張三\"" },
