@@ -4,8 +4,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 // TClass 的伺服器是 static，測試不可並行
@@ -15,7 +17,7 @@ namespace Tests
 {
     public class TClassTests
     {
-        // 只用一個 TClass：它的解構子會關掉共用的伺服器
+        // TClass 的伺服器是共用的，測試都用這一個
         static readonly TClass m_TClass = new TClass();
 
         delegate long StartFn(int port, ref string errorInfo);
@@ -30,6 +32,11 @@ namespace Tests
 
             string errorInfo = "";
             Assert.Equal(0, start(port, ref errorInfo));
+            return Connect(port);
+        }
+
+        static TcpClient Connect(int port)
+        {
             TcpClient client = new TcpClient("127.0.0.1", port);
             client.ReceiveTimeout = 5000;
             Assert.Equal("Connected", Read(client, "Connected"));
@@ -69,19 +76,65 @@ namespace Tests
             return value;
         }
 
+        // 另一個 TClass 被回收 (呼叫端放掉了它)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void DropAnotherTClass()
+        {
+            new TClass();
+        }
+
         [Fact]
         public void StartServer_ClientGetsConnectedThenStop_PortInUseFails()
         {
-            using (TcpClient client = StartAndConnect(m_TClass.StartServer))
+            try
             {
-                int port = ((IPEndPoint)client.Client.RemoteEndPoint).Port;
-                string errorInfo = "";
-                Assert.NotEqual(0, m_TClass.Voice_StartServer(port, ref errorInfo));
-                Assert.NotEqual("", errorInfo);
-                m_TClass.Voice_StopServer();
+                using (TcpClient client = StartAndConnect(m_TClass.StartServer))
+                using (TcpClient other = Connect(((IPEndPoint)client.Client.RemoteEndPoint).Port))
+                {
+                    int port = ((IPEndPoint)client.Client.RemoteEndPoint).Port;
+                    string errorInfo = "";
+                    Assert.NotEqual(0, m_TClass.Voice_StartServer(port, ref errorInfo));
+                    Assert.NotEqual("", errorInfo);
+                    m_TClass.Voice_StopServer();
 
+                    // 其他實體被回收，共用的伺服器照常服務；有客戶端連上又離去
+                    DropAnotherTClass();
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                    Connect(port).Close();
+                    Thread.Sleep(200);
+
+                    // 每個客戶端都收到 "Stop"，連線被關閉
+                    m_TClass.StopServer();
+                    foreach (TcpClient c in new[] { client, other })
+                    {
+                        Assert.Equal("Stop", Read(c, "Stop"));
+                        Assert.Equal(0, c.GetStream().Read(new byte[1], 0, 1));
+                    }
+
+                    // 重新開啟後，新的客戶端都有服務
+                    using (TcpClient again = StartAndConnect(m_TClass.StartServer))
+                    using (Connect(((IPEndPoint)again.Client.RemoteEndPoint).Port)) { }
+                }
+            }
+            finally
+            {
                 m_TClass.StopServer();
-                Assert.Equal("Stop", Read(client, "Stop"));
+            }
+        }
+
+        [Fact]
+        public void ShowDialog_ShowsTestFormUntilClosed_AfterAnotherTClassIsCollected()
+        {
+            DropAnotherTClass();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                timer.Tick += (s, e) => Application.OpenForms[0].Close();
+                timer.Start();
+                Assert.Equal(DialogResult.Cancel, m_TClass.ShowDialog());
             }
         }
 
@@ -130,6 +183,14 @@ namespace Tests
                     JObject json = JObject.Parse(Read(client, "}"));
                     Assert.Equal("open", (string)json["cmd"]);
                     Assert.Equal("開庭", (string)json["msg"]);
+
+                    // 長的一則還在送 (客戶端還沒讀) 時，接連送出的兩則都要送到
+                    Assert.True(m_TClass.Voice_SendText("long", new string('x', 1 << 23)));
+                    Thread.Sleep(200);
+                    Assert.True(m_TClass.Voice_SendText("open", "開庭"));
+                    Assert.True(m_TClass.Voice_SendText("close", "休庭"));
+                    new BinaryReader(client.GetStream()).ReadBytes((1 << 23) + 23);
+                    Assert.Equal("{\"cmd\":\"open\",\"msg\":\"開庭\"}{\"cmd\":\"close\",\"msg\":\"休庭\"}", Read(client, "休庭\"}"));
                 }
                 Assert.False(m_TClass.Voice_SendText("", "開庭"));
             }

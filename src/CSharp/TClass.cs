@@ -1,6 +1,7 @@
 using CSharp.DLL;
 using CSharp.DLL.VoiceCmd;
 using System;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace CSharp
@@ -11,16 +12,27 @@ namespace CSharp
         static CSharp.DLL.VoiceCmd.VoiceCmd m_VoiceCmd = new CSharp.DLL.VoiceCmd.VoiceCmd();
 
         static TestForm m_TestForm = new TestForm();
+        static int m_InstanceCount = 0;
 
         public TClass()
         {
+            Interlocked.Increment(ref m_InstanceCount);
         }
 
         ~TClass()
         {
-            if (m_TestForm != null)
-                m_TestForm.Close();
+            //--------------
+            // 視窗及伺服器是共用的，最後一個實體被回收時才關掉
+            //--------------
+            if (Interlocked.Decrement(ref m_InstanceCount) > 0)
+                return;
+
+            // 在視窗自己的執行緒關閉，之後 ShowDialog 會再建一個
+            if (m_TestForm != null && m_TestForm.IsHandleCreated)
+                m_TestForm.BeginInvoke(new MethodInvoker(m_TestForm.Close));
+            m_TestForm = null;
             m_FastSwitchSpeaker.StopServer();
+            m_VoiceCmd.StopServer();
         }
 
         public System.Windows.Forms.DialogResult ShowDialog()

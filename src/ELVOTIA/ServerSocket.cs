@@ -89,17 +89,19 @@ namespace ELVOTIA
             try
             {
                 //--------------------
-                // 確保送出去的訊息有被收到，需再確認
+                // 通知客戶端 Stop，等送訊息的執行緒取走 (最多 500 毫秒) 再關閉連線
                 //--------------------
                 SendMessage("Stop");
+                SpinWait.SpinUntil(() => { lock (m_Locker) { return m_SendMsg.Values.All(s => s == ""); } }, 500);
 
                 //-------------------------------
                 // 關閉連線及執行緒
                 //-------------------------------
                 if (m_Socket != null)
                 {
-                    m_Socket.Close();
+                    Socket socket = m_Socket;
                     m_Socket = null;
+                    socket.Close();
                 }
 
                 //--------------
@@ -114,14 +116,23 @@ namespace ELVOTIA
                     m_WaitClient = null;
                 }
 
-                foreach (KeyValuePair<int, List<Thread>> paire in m_ThreadList)
+                List<KeyValuePair<int, List<Thread>>> threadList;
+                lock (m_Locker)
+                {
+                    threadList = m_ThreadList.ToList();
+                    m_ThreadList.Clear();
+                    m_SendMsg.Clear();
+                    ConnectSockeList.ForEach(s => s.Close());
+                    ConnectSockeList.Clear();
+                }
+
+                foreach (KeyValuePair<int, List<Thread>> paire in threadList)
                 {
                     for (int j = 0; j < paire.Value.Count; j++)
                     {
                         paire.Value[j].Abort();
                     }
                 }
-                m_ThreadList.Clear();
 
             }
             catch (Exception e)
@@ -142,11 +153,13 @@ namespace ELVOTIA
                     Socket tSocket = m_Socket.Accept();
                     if (tSocket != null)
                     {
-                        m_SendMsg.Add(_userCount, "Connected");
+                        lock (m_Locker)
+                        {
+                            m_SendMsg.Add(_userCount, "Connected");
+                            ConnectSockeList.Add(tSocket);
+                        }
 
                         Console.WriteLine("代號為 {0} ({1}) 的客戶端連線成功！", _userCount, tSocket.RemoteEndPoint);
-
-                        ConnectSockeList.Add(tSocket);
 
                         //--------------
                         // 收訊息
@@ -172,7 +185,10 @@ namespace ELVOTIA
                         threadData.Add(tSocket);
                         send.Start(threadData);
 
-                        m_ThreadList.Add(_userCount, new List<Thread> { rec, send });
+                        lock (m_Locker)
+                        {
+                            m_ThreadList.Add(_userCount, new List<Thread> { rec, send });
+                        }
                         _userCount++;
                     }
                 }
@@ -192,7 +208,7 @@ namespace ELVOTIA
                     List<int> Keys = new List<int>(m_SendMsg.Keys);
                     foreach (var key in Keys)
                     {
-                        m_SendMsg[key] = msg;
+                        m_SendMsg[key] += msg;
                     }
                 }
             }
@@ -239,7 +255,10 @@ namespace ELVOTIA
                 {
                     Console.WriteLine("Exception {0} ", e.Message);
                     Console.WriteLine("代號為 {0} 的客戶端已經離去！訊息傳送失敗！", userCount);
-                    m_ThreadList.Remove(userCount);
+                    lock (m_Locker)
+                    {
+                        m_ThreadList.Remove(userCount);
+                    }
                     break;
                 }
             }
@@ -273,9 +292,14 @@ namespace ELVOTIA
                     {
                         Console.WriteLine("收到空字串，代號為 {0} 的客戶端可能已經離去！結束 RecviveMessage", userCount);
 
-                        m_ThreadList[userCount][1].Abort();
-                        m_ThreadList.Remove(userCount);
-                        m_SendMsg.Remove(userCount);
+                        List<Thread> t;
+                        lock (m_Locker)
+                        {
+                            t = m_ThreadList[userCount];
+                            m_ThreadList.Remove(userCount);
+                            m_SendMsg.Remove(userCount);
+                        }
+                        t[1].Abort();
                         break;
                     }
 
@@ -287,7 +311,7 @@ namespace ELVOTIA
                         if (MsgArrived != null)
                             MsgArrived(this, new MsgArrivedArgs(msg));
 
-                        Console.WriteLine("接收到來自 {0} 的訊息為：{1}", clientSocket.RemoteEndPoint, RecBuffer);
+                        Console.WriteLine("接收到來自 {0} 的訊息為：{1}", clientSocket.RemoteEndPoint, msg);
                     }
                 }
                 catch (Exception e)
@@ -295,20 +319,31 @@ namespace ELVOTIA
                     Console.WriteLine("Exception {0} ", e.Message);
                     Console.WriteLine("代號為 {0} 的客戶端已經離去！結束 RecviveMessage", userCount);
 
-                    if (m_ThreadList != null)
+                    List<Thread> t = null;
+                    lock (m_Locker)
                     {
-                        if (m_ThreadList.TryGetValue(userCount, out List<Thread> t))
+                        if (m_ThreadList != null)
                         {
-                            t[1].Abort();
-                            m_ThreadList.Remove(userCount);
+                            if (m_ThreadList.TryGetValue(userCount, out t))
+                            {
+                                m_ThreadList.Remove(userCount);
+                            }
                         }
-                    }
 
-                    m_SendMsg.Remove(userCount);
+                        m_SendMsg.Remove(userCount);
+                    }
+                    if (t != null)
+                        t[1].Abort();
                     break;
                 }
 
             }
+
+            lock (m_Locker)
+            {
+                ConnectSockeList.Remove(clientSocket);
+            }
+            clientSocket.Close();
         }
         #endregion
 

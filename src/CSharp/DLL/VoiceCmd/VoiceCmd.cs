@@ -47,6 +47,7 @@ namespace CSharp.DLL.VoiceCmd
         #region 公用函數區
         public long StartServer(int port, ref string errorInfo)
         {
+            m_ServerSocket.MsgArrived -= MsgArrived;
             m_ServerSocket.MsgArrived += MsgArrived;
 
             return m_ServerSocket.StartServer(port, ref errorInfo);
