@@ -45,7 +45,7 @@ namespace ELVOTIA
         }
         #endregion
 
-        #region 國際奇客錯縮
+        #region Socket 伺服器
         public long StartServer(int port, ref string errorInfo)
         {
             if (m_Socket != null)
