@@ -60,7 +60,7 @@ namespace ELVOTIA
                                     SocketType.Stream, ProtocolType.Tcp);
                 // create the end point from where 
                 // you want to accept the connection
-                m_Socket.Bind(new IPEndPoint(IPAddress.Parse("0"), port));
+                m_Socket.Bind(new IPEndPoint(IPAddress.Any, port));
 
                 // Make the end point listen to incoming connections
                 m_Socket.Listen(100);
