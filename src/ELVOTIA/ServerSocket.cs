@@ -166,7 +166,7 @@ namespace ELVOTIA
                         //--------------
                         Thread rec = new Thread(ReceiveMessage);
 
-                        // 建立 ArrayList 儲存執行緒之 Stack &QUOT;私有&QUOT; 值 (同一個執行緒不同函式) 並設定第1個參數值為執行緒開始執行時的第一支要執行的函式
+                        // 建立 ArrayList 儲存執行緒之 Stack "私有" 值 (同一個執行緒不同函式) 並設定第1個參數值為執行緒開始執行時的第一支要執行的函式
                         ArrayList threadData = new ArrayList();
                         threadData.Add(_userCount);
                         threadData.Add(tSocket);
@@ -178,7 +178,7 @@ namespace ELVOTIA
                         // 送訊息
                         //--------------
                         Thread send = new Thread(SendMessage);
-                        // 建立 ArrayList 儲存執行緒之 Stack &QUOT;私有&QUOT; 值 (同一個執行緒不同函式) 並設定第1個參數值為執行緒開始執行時的第一支要執行的函式
+                        // 建立 ArrayList 儲存執行緒之 Stack "私有" 值 (同一個執行緒不同函式) 並設定第1個參數值為執行緒開始執行時的第一支要執行的函式
                         // 開啟執行緒
                         threadData = new ArrayList();
                         threadData.Add(_userCount);
@@ -220,7 +220,7 @@ namespace ELVOTIA
 
         void SendMessage(object clientSockets)
         {
-            ArrayList clientSocketArray = clientSockets as ArrayList; // 取得該客戶端之執行緒 Stack &QUOT;私有&QUOT; 值 (該執行緒執行之參數)
+            ArrayList clientSocketArray = clientSockets as ArrayList; // 取得該客戶端之執行緒 Stack "私有" 值 (該執行緒執行之參數)
             int userCount = (int)clientSocketArray[0]; // 取得該客戶端之編號
             Socket clientSocket = clientSocketArray[1] as Socket; // 取得接收該客戶端之 Socket 物件 (為後續處理收到資料房方便，如轉傳資料等... etc)
 
@@ -266,7 +266,7 @@ namespace ELVOTIA
 
         void ReceiveMessage(object clientSockets)
         {
-            ArrayList clientSocketArray = clientSockets as ArrayList; // 取得該客戶端之執行緒 Stack &QUOT;私有&QUOT; 值 (該執行緒執行之參數)
+            ArrayList clientSocketArray = clientSockets as ArrayList; // 取得該客戶端之執行緒 Stack "私有" 值 (該執行緒執行之參數)
             int userCount = (int)clientSocketArray[0]; // 取得該客戶端之編號
             Socket clientSocket = clientSocketArray[1] as Socket; // 取得接收該客戶端之 Socket 物件 (為後續處理收到資料房方便，如轉傳資料等... etc)
 
